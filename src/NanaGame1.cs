@@ -61,6 +61,8 @@ namespace EldaVan.Nana
         {
             graphics = new GraphicsDeviceManager(this);
             graphics.SupportedOrientations = DisplayOrientation.LandscapeLeft | DisplayOrientation.LandscapeRight;
+            graphics.PreferredBackBufferWidth = Global.WindowWidth;
+            graphics.PreferredBackBufferHeight = Global.WindowHeight;
             graphics.ToggleFullScreen();
 
             Content.RootDirectory = ContentRootDirectory;
