@@ -1,5 +1,5 @@
-using EldaVan.Nana;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input.Touch;
 using System;
 using System.Collections.Concurrent;
@@ -15,13 +15,15 @@ namespace EldaVan.Nana.Tests
 {
     /// <summary>
     /// A NanaGame1 joined as the start joins it, loaded, and stepped by hand. MonoGame keeps its
-    /// graphics to the thread that first used it, so every game runs on one thread.
+    /// graphics to the thread that first used it, so every game runs on one thread. A disposed game
+    /// shuts the sound system down, and marking it uninitialised lets the next game start it again.
     /// </summary>
-    internal sealed class TestGame : IDisposable
+    internal sealed class TestGame
     {
         private static readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
         private static readonly MethodInfo runQueued = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading")
             .GetMethod("Run", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+        private static readonly FieldInfo soundState = typeof(SoundEffect).GetField("_systemState", BindingFlags.Static | BindingFlags.NonPublic);
 
         static TestGame()
         {
@@ -37,7 +39,16 @@ namespace EldaVan.Nana.Tests
                 {
                     try
                     {
-                        using (var game = new TestGame(zoomMode)) body(game);
+                        var game = new TestGame(zoomMode);
+                        try
+                        {
+                            body(game);
+                        }
+                        finally
+                        {
+                            game.Game.Dispose();
+                            soundState.SetValue(null, Enum.ToObject(soundState.FieldType, 0));
+                        }
                     }
                     catch (Exception e)
                     {
@@ -67,7 +78,7 @@ namespace EldaVan.Nana.Tests
             var watch = Stopwatch.StartNew();
             while (Get<bool>(Game, "isLoading"))
             {
-                Assert.True(watch.Elapsed.TotalSeconds < 60, "the game stays on its loading screen");
+                Assert.True(watch.Elapsed.TotalSeconds < 30, "the game stays on its loading screen");
                 runQueued.Invoke(null, null);
                 Thread.Sleep(1);
             }
@@ -100,11 +111,6 @@ namespace EldaVan.Nana.Tests
             Step(16);
             MouseTouch.Touch(TouchLocationState.Released, new Vector2(x, y));
             Step(16);
-        }
-
-        public void Dispose()
-        {
-            Game.Dispose();
         }
     }
 }
