@@ -23,6 +23,7 @@ namespace EldaVan.Nana.Tests
         private static readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
         private static readonly MethodInfo runQueued = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading")
             .GetMethod("Run", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+        private static readonly MethodInfo update = typeof(NanaGame1).GetMethod("Update", BindingFlags.Instance | BindingFlags.NonPublic);
         private static readonly FieldInfo soundState = typeof(SoundEffect).GetField("_systemState", BindingFlags.Static | BindingFlags.NonPublic);
 
         static TestGame()
@@ -97,7 +98,6 @@ namespace EldaVan.Nana.Tests
         /// <summary>Runs NanaGame1.Update with the given milliseconds, in steps of at most 50.</summary>
         public void Step(float milliseconds)
         {
-            MethodInfo update = typeof(NanaGame1).GetMethod("Update", BindingFlags.Instance | BindingFlags.NonPublic);
             for (; milliseconds > 0; milliseconds -= 50)
             {
                 update.Invoke(Game, new object[] { new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(Math.Min(50, milliseconds))) });
