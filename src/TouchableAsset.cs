@@ -81,9 +81,10 @@ namespace EldaVan.Nana
             SpriterVarValue value_Y = new SpriterVarValue();
             value_X.IntValue = 0;
             value_Y.IntValue = 0;
-            // The X and Y animation variables carry the view offset the event asks to pan to.
-            animator.FrameData.AnimationVars.TryGetValue("X",out value_X);
-            animator.FrameData.AnimationVars.TryGetValue("Y", out value_Y);
+            // The X and Y animation variables carry the view offset the event asks to pan to; where
+            // one is missing, its preset 0 stays.
+            value_X = animator.FrameData.AnimationVars.GetValueOrDefault("X", value_X);
+            value_Y = animator.FrameData.AnimationVars.GetValueOrDefault("Y", value_Y);
 
             TouchableAssetEvent touchableAssetEvent = new TouchableAssetEvent();
             touchableAssetEvent.targetPosition = new Vector2(value_X.IntValue, value_Y.IntValue);
@@ -116,7 +117,7 @@ namespace EldaVan.Nana
             if (!collidingBox.Equals(""))
             {
                 var allAnimationNames = animator.GetAnimations();
-                currentAnimation++;
+                currentAnimation = (currentAnimation + 1) % allAnimationNames.Count();
                 // Reaching the last index marks the figure as explored. The flag is never cleared
                 // afterwards.
                 if (currentAnimation == allAnimationNames.Count()-1)

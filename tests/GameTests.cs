@@ -5,6 +5,7 @@ using SpriterDotNet;
 using SpriterDotNet.MonoGame;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using Xunit;
 using static EldaVan.Nana.Tests.TestGame;
@@ -22,6 +23,19 @@ namespace EldaVan.Nana.Tests
         private static MonoGameAnimatorAdvanced Animator(TestGame game, int figure)
         {
             return Get<MonoGameAnimatorAdvanced>(game.Asset(figure), "animator");
+        }
+
+        /// <summary>
+        /// Loads a figure as the game loads its own: a 64 px box at background point (1070, 640), in
+        /// an idle animation and the given ones. Its index is 33.
+        /// </summary>
+        private static void AddFigure(TestGame game, string name, string animations)
+        {
+            string box = "<timeline name=\"\" object_type=\"box\"><key><object x=\"1070\" y=\"-640\"/></key></timeline>";
+            File.WriteAllText(Path.Combine(System.AppContext.BaseDirectory, "Content", "Misc", name + ".scml"),
+                "<spriter_data><entity name=\"" + name + "\"><obj_info name=\"\" type=\"box\" w=\"64\" h=\"64\"/><animation name=\"idle\" length=\"1000\">" + box
+                + "</animation>" + animations.Replace("BOX", box) + "</entity></spriter_data>");
+            typeof(NanaGame1).GetMethod("LoadTouchableAsset", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(game.Game, new object[] { "Misc/" + name, 1f });
         }
 
         [Fact]
@@ -63,6 +77,12 @@ namespace EldaVan.Nana.Tests
                 {
                     Assert.Equal("idle", Animator(game, figure).CurrentAnimation.Name);
                 }
+
+                // A figure with a single animation plays it again.
+                AddFigure(game, "OneAnimation", "");
+                game.Step(500);
+                game.Tap(551, 336);
+                Assert.Equal(16, Animator(game, 33).Time);
             });
         }
 
@@ -142,6 +162,14 @@ namespace EldaVan.Nana.Tests
             {
                 game.Tap(386, 286);
                 Assert.Equal("play", Animator(game, Taucher).CurrentAnimation.Name);
+                game.Step(1200);
+                Assert.Equal(Vector2.Zero, game.View);
+            });
+            // An event with no X and Y variables pans to the view's origin.
+            Run(true, game =>
+            {
+                AddFigure(game, "EventWithoutVars", "<animation name=\"play\" length=\"600\" looping=\"false\">BOX<eventline name=\"move\"><key time=\"300\"/></eventline></animation>");
+                game.Tap(702, 372);
                 game.Step(1200);
                 Assert.Equal(Vector2.Zero, game.View);
             });
