@@ -42,9 +42,9 @@ namespace EldaVan.Nana
                 {
                     foreach (var key in soundLine.Keys)
                     {
-                        // Only keys strictly before currentFrame count, with time truncated to
-                        // int; with none the result is 0.
-                        if (key.SoundObject.FileId == info.FileId && key.Time < currentFrame)
+                        // Only keys up to currentFrame count, with time truncated to int; with
+                        // none the result is 0.
+                        if (key.SoundObject.FileId == info.FileId && key.Time <= currentFrame)
                         {
                             toReturn = Math.Max(toReturn, (int)key.Time);
                         }

@@ -49,7 +49,7 @@ namespace EldaVan.Nana
         private int loadingProgress;
         private ExitGameAction exitAction;
         private Texture2D logo;
-        private bool isLoading;
+        private volatile bool isLoading;
 
         private readonly Stats stats = new Stats();
 
@@ -271,7 +271,7 @@ namespace EldaVan.Nana
                 spriteBatch.Draw(logo, new Vector2((Global.WindowWidth - logo.Width) / 2, (Global.WindowHeight / 2 - logo.Height)),
                     new Rectangle(0, 0, logo.Width, logo.Height), Color.White);
                 Rectangle loadingRectangle = new Rectangle();
-                loadingRectangle.X = 90;
+                loadingRectangle.X = 80;
                 loadingRectangle.Y = Global.WindowHeight / 2 + 60;
                 loadingRectangle.Width = Global.WindowWidth - 2 * 80;
                 loadingRectangle.Height = 80;
