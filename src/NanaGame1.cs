@@ -330,11 +330,11 @@ namespace EldaVan.Nana
         {
             // Sine ease-out: fast start, slow finish. At progress 0.5, sin(pi/4) is about 0.71, so
             // 71% of the distance is covered.
-            float quadA = (float)Math.Sin(progress * Math.PI / 2);
-            Vector2 quadBStart = start * (1f - quadA);
-            Vector2 quadBEnd = end * quadA;
+            float easedProgress = (float)Math.Sin(progress * Math.PI / 2);
+            Vector2 startPart = start * (1f - easedProgress);
+            Vector2 endPart = end * easedProgress;
 
-            return quadBStart + quadBEnd;
+            return startPart + endPart;
         }
 
         private void UpdateZoomPosition(float deltaTime)
@@ -364,7 +364,7 @@ namespace EldaVan.Nana
                 {
                     // Inverts the full view transform to map a screen touch into background
                     // coordinates, where the figures' collision boxes live.
-                    Vector2 correctedPosition1 = Vector2.Transform(touch.Position, Matrix.Invert(moveMatrix * scaleMatrix));
+                    Vector2 correctedPosition = Vector2.Transform(touch.Position, Matrix.Invert(moveMatrix * scaleMatrix));
                     foreach (MoveButton moveButton in moveButtons)
                     {
                         // Buttons are drawn in screen space, so they are tested against the raw
@@ -379,7 +379,7 @@ namespace EldaVan.Nana
                     }
                     foreach (TouchableAsset asset in TouchableAssets)
                     {
-                        asset.Action(correctedPosition1);
+                        asset.Action(correctedPosition);
                     }
                 }
             }

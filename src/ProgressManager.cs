@@ -75,7 +75,7 @@ namespace EldaVan.Nana
             animator.Update(deltaTime);
             remainingTimeToDisplayTouchedAssets = Math.Max(0, remainingTimeToDisplayTouchedAssets - deltaTime);
             // Holds the previous frame's count before it is recomputed below.
-            int newTouchedAssetsCount = touchedAssetsCount;
+            int previousTouchedAssetsCount = touchedAssetsCount;
             touchedAssetsCount = 0;
             foreach (var touchableAsset in touchableAssets)
             {
@@ -86,7 +86,7 @@ namespace EldaVan.Nana
             }
 
             // Only an increase restarts the pulse and replays the star.
-            if (newTouchedAssetsCount < touchedAssetsCount)
+            if (previousTouchedAssetsCount < touchedAssetsCount)
             {
                 remainingTimeToDisplayTouchedAssets = resetTimeToDisplayTouchedAssets;
                 animator.Play("1_star");
