@@ -93,12 +93,11 @@ namespace EldaVan.Nana
 
         protected override void ApplyBoxTransform(SpriterObjectInfo objInfo, SpriterObject info)
         {
-            Box bounds = GetBoundingBox(info, objInfo.Width, objInfo.Height);
-            CollisionObject tmp;
-            tmp.bounds = bounds;
-            tmp.objInfo = objInfo;
-            tmp.info = info;
-            collisionObjects.Add(tmp);
+            CollisionObject collisionObject;
+            collisionObject.bounds = GetBoundingBox(info, objInfo.Width, objInfo.Height);
+            collisionObject.objInfo = objInfo;
+            collisionObject.info = info;
+            collisionObjects.Add(collisionObject);
         }
 
         public override void Draw(SpriteBatch spriteBatch)

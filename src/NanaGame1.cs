@@ -164,7 +164,7 @@ namespace EldaVan.Nana
             float scale_y = zoomModeScale * Global.WindowHeight / background.Height;
             scaleMatrix = Matrix.CreateScale(scale_x, scale_y, 1f);
 
-            moveStart = new Vector2(0, 0);
+            moveStart = Vector2.Zero;
             moveEnd = moveStart;
             moveProgress = 1;
 
@@ -293,7 +293,7 @@ namespace EldaVan.Nana
             // pixels.
             Matrix viewMatrix = moveMatrix * scaleMatrix;
             spriteBatch.Begin(transformMatrix: viewMatrix);
-            spriteBatch.Draw(background, new Vector2(0f, 0f), new Rectangle(0, 0, background.Width, background.Height), Color.White);
+            spriteBatch.Draw(background, Vector2.Zero, new Rectangle(0, 0, background.Width, background.Height), Color.White);
 
             foreach (TouchableAsset asset in TouchableAssets)
             {
@@ -320,7 +320,7 @@ namespace EldaVan.Nana
 
         private void DrawRectangle(SpriteBatch batch, Rectangle rect, Color color)
         {
-            batch.Draw(whiteDotTexture, rect, null, color, 0, new Vector2(0, 0), SpriteEffects.None, 0);
+            batch.Draw(whiteDotTexture, rect, null, color, 0, Vector2.Zero, SpriteEffects.None, 0);
         }
         #endregion Draw
 

@@ -37,11 +37,10 @@ namespace EldaVan.Nana
 
             var loader = new SpriterContentLoader(Global.Content, "Misc/ProgressStar");
             loader.Fill(factory);
-            var extraStack = new Stack<SpriteDrawInfo>();
 
             spriterEntity = loader.Spriter.Entities[0];
 
-            animator = new MonoGameAnimatorAdvanced(spriterEntity, factory, extraStack);
+            animator = new MonoGameAnimatorAdvanced(spriterEntity, factory, new Stack<SpriteDrawInfo>());
             animator.Speed = 1f;
             animator.Progress = 0f;
             animator.AnimationFinished += OnAnimationFinished;
